@@ -24,6 +24,12 @@ public sealed class scriptBGMManager : MonoBehaviour {
 
 	public static scriptBGMManager sm_this;
 
+	//The ids that Play and Override take, as Update's switch reads them.
+	public static class BGM
+	{
+		public const int music0 = 0;
+	}
+
 	void Awake (){
 	
 		if(sm_this!=null)
