@@ -19,7 +19,6 @@ public static class Program {
 	}
 
 	public static void Start(){
-		sm_controller = null;
 		Host.sm_scenes.Clear();
 		Host.sm_scenes.Add(("sceneBoot", BuildSceneBoot));
 		Host.sm_scenes.Add(("sceneInGame", BuildSceneInGame));
