@@ -575,13 +575,13 @@ public class scriptGameController : MonoBehaviour {
 			
 			scriptObjectInfo soi = terrainPiece.GetComponent<scriptObjectInfo>();
 			
-			if(soi.m_type == 6){
+			if(soi.m_type == scriptObjectInfo.TYPE_BG_TUBE){
 				//Parallax scroll bg
 				Vector3 p1 = terrainPiece.transform.position;
 				p1.x -= deltaCamX * 0.5f;
 				terrainPiece.transform.position = p1;
 			}
-			else if(soi.m_type == 7){
+			else if(soi.m_type == scriptObjectInfo.TYPE_BG_FISH){
 				//Fish sprite.
 				Vector3 p1 = terrainPiece.transform.position;
 				p1.x -= Time.deltaTime;
@@ -590,7 +590,7 @@ public class scriptGameController : MonoBehaviour {
 		}
 		
 		while(m_generatedUntilBGX < minRight + 20.0f){
-			Transform t = ReInstantiate(6, new Vector3(m_generatedUntilBGX, 1.5f, 0), Quaternion.identity);
+			Transform t = ReInstantiate(scriptObjectInfo.TYPE_BG_TUBE, new Vector3(m_generatedUntilBGX, 1.5f, 0), Quaternion.identity);
 			t.parent = m_background;
 			m_terrainPieces.Add(t.gameObject);
 			
@@ -598,27 +598,27 @@ public class scriptGameController : MonoBehaviour {
 		}
 		
 		while(m_generatedUntilX < minRight){
-			Transform t = ReInstantiate(8, new Vector3(m_generatedUntilX, -6.0f, 0), Quaternion.identity);
+			Transform t = ReInstantiate(scriptObjectInfo.TYPE_TILE_WALL_H, new Vector3(m_generatedUntilX, -6.0f, 0), Quaternion.identity);
 			t.parent = m_walls;
 			m_terrainPieces.Add(t.gameObject);
 			
-			t = ReInstantiate(5, new Vector3(m_generatedUntilX, -7.0f, 0), Quaternion.identity);
+			t = ReInstantiate(scriptObjectInfo.TYPE_TILE_WALL_BLACK, new Vector3(m_generatedUntilX, -7.0f, 0), Quaternion.identity);
 			t.parent = m_walls;
 			m_terrainPieces.Add(t.gameObject);
 			
 			if(m_generatedUntilX < -3 || m_generatedUntilX > 3){
-				t = ReInstantiate(8, new Vector3(m_generatedUntilX, 8.0f, 0), Quaternion.identity);
+				t = ReInstantiate(scriptObjectInfo.TYPE_TILE_WALL_H, new Vector3(m_generatedUntilX, 8.0f, 0), Quaternion.identity);
 				t.parent = m_walls;
 				m_terrainPieces.Add(t.gameObject);
 				
-				t = ReInstantiate(5, new Vector3(m_generatedUntilX, 9.0f, 0), Quaternion.identity);
+				t = ReInstantiate(scriptObjectInfo.TYPE_TILE_WALL_BLACK, new Vector3(m_generatedUntilX, 9.0f, 0), Quaternion.identity);
 				t.parent = m_walls;
 				m_terrainPieces.Add(t.gameObject);
 			}
 			
 			if(m_generatedUntilX == -3 || m_generatedUntilX == 3){
 				for(int n = 0; n < 10; n++){
-					t = ReInstantiate(0, new Vector3(m_generatedUntilX, 8 + 1.0f * n, 0), Quaternion.identity);
+					t = ReInstantiate(scriptObjectInfo.TYPE_TILE_WALL_V, new Vector3(m_generatedUntilX, 8 + 1.0f * n, 0), Quaternion.identity);
 					t.parent = m_walls;
 					m_terrainPieces.Add(t.gameObject);
 				}
@@ -657,21 +657,21 @@ public class scriptGameController : MonoBehaviour {
 					if(n == (randH-1)){
 						if(skulls && n >= 1){
 							if(UnityEngine.Random.Range(0.0f, 1.0f) < 0.25f){
-								t = ReInstantiate(4, new Vector3(m_generatedUntilX, -6 + 1.0f * n - 1.5f, 0), Quaternion.identity);
+								t = ReInstantiate(scriptObjectInfo.TYPE_SAW_BLADE_L, new Vector3(m_generatedUntilX, -6 + 1.0f * n - 1.5f, 0), Quaternion.identity);
 							}
 							else{
-								t = ReInstantiate(1, new Vector3(m_generatedUntilX, -6 + 1.0f * n - 0.5f, 0), Quaternion.identity);
+								t = ReInstantiate(scriptObjectInfo.TYPE_SAW_BLADE_S, new Vector3(m_generatedUntilX, -6 + 1.0f * n - 0.5f, 0), Quaternion.identity);
 							}
 							HingeJoint2D j = t.GetComponent<HingeJoint2D>();
 							j.connectedAnchor = new Vector2(t.position.x, t.position.y);
 						}
 						else if(ceilingSpikes && n > 1){
-							t = ReInstantiate(3, new Vector3(m_generatedUntilX, -6 + 1.0f * n, 0), Quaternion.identity);
+							t = ReInstantiate(scriptObjectInfo.TYPE_LOOSE_SKULL, new Vector3(m_generatedUntilX, -6 + 1.0f * n, 0), Quaternion.identity);
 						}
 					}
 					
 					if(t == null){
-						t = ReInstantiate(0, new Vector3(m_generatedUntilX, -6 + 1.0f * n, 0), Quaternion.identity);
+						t = ReInstantiate(scriptObjectInfo.TYPE_TILE_WALL_V, new Vector3(m_generatedUntilX, -6 + 1.0f * n, 0), Quaternion.identity);
 					}
 					
 					t.parent = m_walls;
@@ -684,12 +684,12 @@ public class scriptGameController : MonoBehaviour {
 					
 					if(n == (randH + 5 + 1)){
 						if(spikeBall){
-							t = ReInstantiate(2, new Vector3(m_generatedUntilX, -6 + 1.0f * n, 0), Quaternion.identity);
+							t = ReInstantiate(scriptObjectInfo.TYPE_CEILING_SPIKE, new Vector3(m_generatedUntilX, -6 + 1.0f * n, 0), Quaternion.identity);
 						}
 					}
 					
 					if(t == null){
-						t = ReInstantiate(0, new Vector3(m_generatedUntilX, -6 + 1.0f * n, 0), Quaternion.identity);
+						t = ReInstantiate(scriptObjectInfo.TYPE_TILE_WALL_V, new Vector3(m_generatedUntilX, -6 + 1.0f * n, 0), Quaternion.identity);
 					}
 					
 					t.parent = m_walls;
@@ -699,7 +699,7 @@ public class scriptGameController : MonoBehaviour {
 				if(spookers){
 					//Top or middle or bottom
 					int n = UnityEngine.Random.Range(2, 11);
-					t = ReInstantiate(7, new Vector3(m_generatedUntilX, -6 + 1.0f * n, 0), Quaternion.identity);
+					t = ReInstantiate(scriptObjectInfo.TYPE_BG_FISH, new Vector3(m_generatedUntilX, -6 + 1.0f * n, 0), Quaternion.identity);
 					t.parent = m_walls;
 					m_terrainPieces.Add(t.gameObject);
 				}
@@ -740,49 +740,49 @@ public class scriptGameController : MonoBehaviour {
 	void PreWarmObjectCache(){
 		//Weighted.
 		for(int n = 0; n < 40; n++){
-			Transform t = Instantiate(m_prefabs[0], new Vector3(-100, 0, 0), Quaternion.identity) as Transform;
+			Transform t = Instantiate(m_prefabs[scriptObjectInfo.TYPE_TILE_WALL_V], new Vector3(-100, 0, 0), Quaternion.identity) as Transform;
 			t.parent = m_walls;
 			m_terrainPiecesCache.Add(t.GetComponent<scriptObjectInfo>());
 			
-			t = Instantiate(m_prefabs[8], new Vector3(-100, 0, 0), Quaternion.identity) as Transform;
+			t = Instantiate(m_prefabs[scriptObjectInfo.TYPE_TILE_WALL_H], new Vector3(-100, 0, 0), Quaternion.identity) as Transform;
 			t.parent = m_walls;
 			m_terrainPiecesCache.Add(t.GetComponent<scriptObjectInfo>());
 		}
 		
 		//Weighted.
 		for(int n = 0; n < 40; n++){
-			Transform t = Instantiate(m_prefabs[5], new Vector3(-100, 0, 0), Quaternion.identity) as Transform;
+			Transform t = Instantiate(m_prefabs[scriptObjectInfo.TYPE_TILE_WALL_BLACK], new Vector3(-100, 0, 0), Quaternion.identity) as Transform;
 			t.parent = m_walls;
 			m_terrainPiecesCache.Add(t.GetComponent<scriptObjectInfo>());
 		}
 		
 		//Unweighted.
 		for(int n = 0; n < 5; n++){
-			Transform t = Instantiate(m_prefabs[1], new Vector3(-100, 0, 0), Quaternion.identity) as Transform;
+			Transform t = Instantiate(m_prefabs[scriptObjectInfo.TYPE_SAW_BLADE_S], new Vector3(-100, 0, 0), Quaternion.identity) as Transform;
 			t.parent = m_walls;
 			HingeJoint2D j = t.GetComponent<HingeJoint2D>();
 			j.connectedAnchor = new Vector2(t.position.x, t.position.y);
 			m_terrainPiecesCache.Add(t.GetComponent<scriptObjectInfo>());
 			
-			t = Instantiate(m_prefabs[4], new Vector3(-100, 0, 0), Quaternion.identity) as Transform;
+			t = Instantiate(m_prefabs[scriptObjectInfo.TYPE_SAW_BLADE_L], new Vector3(-100, 0, 0), Quaternion.identity) as Transform;
 			t.parent = m_walls;
 			j = t.GetComponent<HingeJoint2D>();
 			j.connectedAnchor = new Vector2(t.position.x, t.position.y);
 			m_terrainPiecesCache.Add(t.GetComponent<scriptObjectInfo>());
 			
-			t = Instantiate(m_prefabs[3], new Vector3(-100, 0, 0), Quaternion.identity) as Transform;
+			t = Instantiate(m_prefabs[scriptObjectInfo.TYPE_LOOSE_SKULL], new Vector3(-100, 0, 0), Quaternion.identity) as Transform;
 			t.parent = m_walls;
 			m_terrainPiecesCache.Add(t.GetComponent<scriptObjectInfo>());
 			
-			t = Instantiate(m_prefabs[6], new Vector3(-100, 0, 0), Quaternion.identity) as Transform;
+			t = Instantiate(m_prefabs[scriptObjectInfo.TYPE_BG_TUBE], new Vector3(-100, 0, 0), Quaternion.identity) as Transform;
 			t.parent = m_walls;
 			m_terrainPiecesCache.Add(t.GetComponent<scriptObjectInfo>());
 			
-			t = Instantiate(m_prefabs[7], new Vector3(-100, 0, 0), Quaternion.identity) as Transform;
+			t = Instantiate(m_prefabs[scriptObjectInfo.TYPE_BG_FISH], new Vector3(-100, 0, 0), Quaternion.identity) as Transform;
 			t.parent = m_walls;
 			m_terrainPiecesCache.Add(t.GetComponent<scriptObjectInfo>());
 			
-			t = Instantiate(m_prefabs[2], new Vector3(-100, 0, 0), Quaternion.identity) as Transform;
+			t = Instantiate(m_prefabs[scriptObjectInfo.TYPE_CEILING_SPIKE], new Vector3(-100, 0, 0), Quaternion.identity) as Transform;
 			t.parent = m_walls;
 			m_terrainPiecesCache.Add(t.GetComponent<scriptObjectInfo>());
 		}
